@@ -32,7 +32,7 @@ namespace UnityEngine
 		
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
-			return GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
+			return GameObject.ActiveComponents<T>(GameObject.all).ToArray();
 		}
 	}
 	
@@ -64,6 +64,12 @@ namespace UnityEngine
 		internal IEnumerable<GameObject> Tree()
 		{
 			return new[] { this }.Concat(transform.children.ToArray().SelectMany(t => t.gameObject.Tree()));
+		}
+		
+		// The components of type T on those of the objects that are active when reached, as Unity's lookups see them.
+		internal static IEnumerable<T> ActiveComponents<T>(IEnumerable<GameObject> objects)
+		{
+			return objects.ToArray().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>().ToArray());
 		}
 		
 		internal override void Remove()
@@ -123,7 +129,7 @@ namespace UnityEngine
 		
 		public T[] GetComponentsInChildren<T>() where T : Component
 		{
-			return Tree().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
+			return ActiveComponents<T>(Tree()).ToArray();
 		}
 		
 		public void SendMessage(string methodName)

@@ -69,8 +69,7 @@ namespace UnityEngine
 		
 		static IEnumerable<Behaviour> Live()
 		{
-			return GameObject.all.ToArray().Where(g => g.activeInHierarchy)
-				.SelectMany(g => g.components.OfType<Behaviour>().ToArray()).Where(b => b.enabled);
+			return GameObject.ActiveComponents<Behaviour>(GameObject.all).Where(b => b.enabled);
 		}
 		
 		static void Frame()
@@ -137,8 +136,7 @@ namespace UnityEngine
 			if (loading) {
 				return;
 			}
-			var asleep = objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>());
-			foreach (var behaviour in asleep.Where(b => !b.awoken).ToArray()) {
+			foreach (var behaviour in GameObject.ActiveComponents<MonoBehaviour>(objects).Where(b => !b.awoken).ToArray()) {
 				behaviour.awoken = true;
 				Call(behaviour, "Awake");
 			}
