@@ -79,7 +79,8 @@ public class JobTests
 	[Fact]
 	public void J2_CitizensWalkAndRaiseFalseAlarmsOnceTheRoundIsOn()
 	{
-		var output = Play(start, "60");
+		var output = Play(start, "175");
+		Assert.DoesNotContain("Exception", output);
 		var alarms = Regex.Matches(output, @"^(\S+) False alarm", RegexOptions.Multiline)
 			.Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
 		Assert.True(alarms.Length >= 2);
@@ -161,6 +162,11 @@ public class JobTests
 		Assert.DoesNotContain(plant.name + " plays explode", output);
 		Assert.Contains("Building clear!", output);
 		Assert.False(Find<Building>(plant.name).destroyed);
+		
+		// Six recruits make traitors, agents among them, who find no building left to plant in.
+		var recruits = Enumerable.Range(0, 6).Select(n => At(8 + n / 2f, "click 1 " + CitizenName(false, n) + "/ClickTarget"));
+		output = Play(recruits.Prepend(start).Append("120").ToArray());
+		Assert.DoesNotContain("Exception", output);
 	}
 	
 	[Fact]

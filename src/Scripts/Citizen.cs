@@ -275,6 +275,10 @@ public class Citizen : MonoBehaviour
 		
 		var path = new NavMeshPath();
 		targetBuilding = GetBombTarget();
+		if (!targetBuilding) {
+			status = Status.WalkAround;
+			return;
+		}
 		var pos = targetBuilding.transform.position;
 		Debug.DrawLine(transform.position, pos, Color.green, 2);
 		navAgent.CalculatePath(pos, path);
@@ -297,7 +301,7 @@ public class Citizen : MonoBehaviour
 			.Where(building => (!building.alarmOn && !building.destroyed && building != lastBuilding))
 			.ToArray();
 		
-		return list[Random.Range(0, list.Length)];
+		return list.Length > 0 ? list[Random.Range(0, list.Length)] : null;
 	}
 	
 	void Spotted()
@@ -440,6 +444,7 @@ public class Citizen : MonoBehaviour
 
 		if (!targetBuilding) {
 			Unspotted();
+			status = Status.WalkAround;
 			return;
 		}
 		
@@ -461,6 +466,7 @@ public class Citizen : MonoBehaviour
 		var walkable = 1 << NavMesh.GetNavMeshLayerFromName("Default");
 		NavMeshHit hit;
 		if (NavMesh.SamplePosition(x, out hit, 1000, walkable)) {
+			x = hit.position;
 			var path = new NavMeshPath();
 			if (!NavMesh.CalculatePath(transform.position, x, -1, path)) {
 				return x;
