@@ -375,7 +375,7 @@ public class Citizen : MonoBehaviour
 
 		if (status == Status.WalkAround) {
 			if (!isAgent && Time.time > GUI.falseAlarmNextTime && GUI.controlsEnabled) {
-				GUI.falseAlarmNextTime = Time.time + Random.Range(10f, 15f);
+				GUI.falseAlarmNextTime = Time.time + Random.Range(GUI.falseAlarmMinSeconds, GUI.falseAlarmMaxSeconds);
 				targetBuilding.TriggerAlarm();
 				Debug.Log("False alarm... " + Vector3.Distance(transform.position, targetBuilding.transform.position));
 			} else if (Random.Range(0,4) == 0) {
